@@ -17,7 +17,7 @@ namespace Agilent.TMFramework.Configuration
   */
   //=================================================================================
   [Serializable]
-  internal class ConfigDictionary : HybridDictionary
+  internal class ConfigDictionary : HybridDictionary, IDictionary
   {
 
     private bool m_readOnly;
