@@ -141,6 +141,7 @@ namespace Agilent.TMFramework.Configuration
       foreach (XmlNode item in section.Attributes)
         settings[item.Name] = item.Value;
 
+      int settingguard = 1;
       //read and store in dictionary all section's inner sections
       foreach (XmlNode settingnode in section.ChildNodes)
       {
@@ -149,25 +150,23 @@ namespace Agilent.TMFramework.Configuration
         if (!settingnode.HasChildNodes)
         {
           //we are on a leaf node - possibly a add/remove command
-          int settingguard = 1;
           string nodename = settingnode.Name.Trim();
           if (string.Compare(nodename, "add", true) == 0)
           {
             XmlNode keyNode = settingnode.Attributes.GetNamedItem("name");
+            string key;
             if (keyNode == null)
             {
               //no key, step the number up
-              settingguard.ToString();
+              key = settingguard.ToString();
               settingguard++;
             }
             else
-              keyNode.Value.ToString();
+              key = keyNode.Value.ToString();
 
             //create a new configuration entry and store away 
             ConfigDictionary newConSection = new ConfigDictionary();
-            // When the add element has no "name" attribute, keyNode is null here and this line
-            // throws NullReferenceException.
-            settings[keyNode.Value] = newConSection;
+            settings[key] = newConSection;
             // The new entry also stores every attribute of the add element, "name" included, so
             // name="x" gives settings["x"]["name"] == "x".
             foreach (XmlNode kidNode in settingnode.Attributes)
@@ -181,9 +180,9 @@ namespace Agilent.TMFramework.Configuration
             //and remove it
             XmlNode keyNode = settingnode.Attributes.GetNamedItem("name");
             if (keyNode == null)
-              return;
+              continue;
             if (!settings.Contains(keyNode.Value))
-              return;
+              continue;
             settings.Remove(keyNode.Value);
           }
           else if (string.Compare(nodename, "clear", true) == 0)

@@ -56,10 +56,13 @@ namespace Agilent.TMFramework.Configuration.Tests
     [Fact]
     public void AddRemoveAndClearChangeTheEntriesOfAnElement()
     {
-      IDictionary settings = Load("<s><Logging Level='Debug'><add name='Console' /><add name='File' path='run.log' />" +
-        "<remove name='console' /></Logging><Plugins Kind='x'><add name='Old' /><clear /><add name='New' /></Plugins></s>");
+      IDictionary settings = Load("<s><Logging Level='Debug'><add path='first.log' /><remove name='Missing' /><remove />" +
+        "<add name='Console' /><add name='File' path='run.log' /><remove name='console' /><add path='second.log' /></Logging>" +
+        "<Plugins Kind='x'><add name='Old' /><clear /><add name='New' /></Plugins></s>");
       IDictionary logging = (IDictionary)settings["Logging"];
       Assert.Equal("Debug", logging["Level"]);
+      Assert.Equal("first.log", ((IDictionary)logging["1"])["path"]);
+      Assert.Equal("second.log", ((IDictionary)logging["2"])["path"]);
       Assert.False(logging.Contains("Console"));
       Assert.Equal("File", ((IDictionary)logging["File"])["name"]);
       Assert.Equal("run.log", ((IDictionary)logging["File"])["path"]);
