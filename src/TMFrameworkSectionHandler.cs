@@ -141,7 +141,7 @@ namespace Agilent.TMFramework.Configuration
       foreach (XmlNode item in section.Attributes)
         settings[item.Name] = item.Value;
 
-      int settingguard = 1;
+      int nextAddNumber = 1;
       //read and store in dictionary all section's inner sections
       foreach (XmlNode settingnode in section.ChildNodes)
       {
@@ -158,8 +158,8 @@ namespace Agilent.TMFramework.Configuration
             if (keyNode == null)
             {
               //no key, step the number up
-              key = settingguard.ToString();
-              settingguard++;
+              key = nextAddNumber.ToString();
+              nextAddNumber++;
             }
             else
               key = keyNode.Value.ToString();
@@ -169,8 +169,8 @@ namespace Agilent.TMFramework.Configuration
             settings[key] = newConSection;
             // The new entry also stores every attribute of the add element, "name" included, so
             // name="x" gives settings["x"]["name"] == "x".
-            foreach (XmlNode kidNode in settingnode.Attributes)
-              newConSection[kidNode.Name] = kidNode.Value;
+            foreach (XmlNode attribute in settingnode.Attributes)
+              newConSection[attribute.Name] = attribute.Value;
 
             continue;
           }
