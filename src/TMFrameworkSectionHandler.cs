@@ -162,7 +162,7 @@ namespace Agilent.TMFramework.Configuration
               nextAddNumber++;
             }
             else
-              key = keyNode.Value.ToString();
+              key = keyNode.Value;
 
             //create a new configuration entry and store away 
             ConfigDictionary newConSection = new ConfigDictionary();
