@@ -244,7 +244,7 @@ namespace Agilent.TMFramework.Configuration
         // Looks for a type named "<assembly name>.Config", for example
         // "Agilent.TMFramework.Core.Config", and does not throw when it is missing.
         string settingsClassName = assemblyName + ".Config";
-        //Find each assemblies standard settings class and call it's GetInitialSettings().
+        //Find each assembly's standard settings class and read its InitialConfigurationSettings.
         Type configSettingsType = currAssembly.GetType(settingsClassName, false, false);
         if (configSettingsType != null)
           MergeInitialSettings(settings, configSettingsType);
@@ -258,10 +258,10 @@ namespace Agilent.TMFramework.Configuration
      *           there using reflection.
   
      \param   settings  A dictionary of settings for this section.
-     \param   settingsType  A Type that implements the settings provider requirements
-     (usually the X.Configuration class in Properties folder). 
+     \param   settingsProvider  A Type that implements the settings provider requirements
+     (usually the X.Config class in Properties folder). 
      \remark  Initial configuration settings are contained in a property of the part's
-     X.Configuration class.
+     X.Config class.
     */
     //=================================================================================
     private void MergeInitialSettings(ConfigDictionary settings, Type settingsProvider)
@@ -272,7 +272,7 @@ namespace Agilent.TMFramework.Configuration
       try
       {
         //if Type has a static InitialConfigurationSettings property, get it and
-        //apply it't initial settings
+        //apply its initial settings
         initialsettings = settingsProvider.InvokeMember("InitialConfigurationSettings",
           BindingFlags.Static | BindingFlags.DeclaredOnly | BindingFlags.Public |
           BindingFlags.NonPublic | BindingFlags.GetProperty, null, null, new object[] { }) as IDictionary;
